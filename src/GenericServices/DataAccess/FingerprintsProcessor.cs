@@ -1,8 +1,6 @@
 using System;
 using ManagedCommon.QBEnvironment;
 using System.Runtime.InteropServices;
-using ManagedCommon.Reporting;
-using ManagedCommon.Utils.ConfigInfo;
 using ManagedCommon.Utils.Tracing;
 
 namespace GenericServices

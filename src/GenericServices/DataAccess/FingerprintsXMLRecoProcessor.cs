@@ -4,7 +4,6 @@ using System.Xml;
 using LeftNavigationPane.MyApplications.Model;
 using ManagedCommon.Utils.Tracing;
 using HBServiceEngine;
-using ManagedCommon.Utils.ConfigInfo;
 
 namespace GenericServices
 {

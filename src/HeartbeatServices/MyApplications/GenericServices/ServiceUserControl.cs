@@ -1,0 +1,7 @@
+// The control that HomeBase shows to buy a Generic Services app.
+namespace HBAttachServices
+{
+    public class ServiceUserControl : System.Windows.Controls.UserControl
+    {
+    }
+}
