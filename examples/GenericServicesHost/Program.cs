@@ -1,6 +1,7 @@
 // Plays HomeBase's part: loads the Generic Services plug-in, prints its tiles, then launches
 // each tile named on the command line.
 using System;
+using System.Threading;
 using System.Windows.Forms;
 using HBAttachServices;
 using HBServiceEngine;
@@ -28,6 +29,8 @@ namespace GenericServicesHost
                 Application.Exit();
             });
             Application.Run();
+            // HomeBase runs on after a launch: give the launches' background posts time to finish
+            Thread.Sleep(2000);
         }
     }
 }

@@ -270,7 +270,17 @@ namespace GenericServices
 
         private bool IsFPProcessingEnabled(string xml)
         {
-            return false;
+            try
+            {
+                var switchXml = new XmlDocument();
+                switchXml.Load(xml);
+                return switchXml.DocumentElement.InnerText.Trim() == "true";
+            }
+            catch (Exception ex)
+            {
+                TraceMessage.Info("Fingerprints switch not read, recommendations off: " + ex.Message);
+                return false;
+            }
         }
 
         /// <summary>

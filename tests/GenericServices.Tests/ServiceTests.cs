@@ -1,9 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using HBAttachServices;
 using HBServiceEngine;
@@ -11,51 +6,8 @@ using Xunit;
 
 namespace GenericServices.Tests
 {
-    /// <summary>
-    /// Drives the plug-in as HomeBase does: through ServiceCreator and IQBService, with what
-    /// QuickBooks is asked to do read from standard output.
-    /// </summary>
-    public class ServiceTests : IDisposable
+    public class ServiceTests : HostTests
     {
-        private static readonly string[] Settings = { "QB_ADMIN", "QB_SAMPLE_COMPANY", "QB_OFFLINE", "QB_OAUTH_TOKEN",
-            "QBENV_PURCHASE_PAP_GS_RECOMMENDEDAPP", "FP_QUERY_PARAMS", "QBDATA_Platform_ExcludeFingerprints" };
-        private readonly TextWriter consoleOut = Console.Out;
-        protected readonly StringWriter output = new StringWriter();
-        protected readonly IQBService service = new ServiceCreator().CreateService();
-
-        public ServiceTests()
-        {
-            Console.SetOut(output);
-        }
-
-        public void Dispose()
-        {
-            service.UnInit();
-            Console.SetOut(consoleOut);
-            foreach (string name in Settings)
-            {
-                Environment.SetEnvironmentVariable(name, null);
-            }
-            ProxyToQb.TrueAceExpressions.Clear();
-        }
-
-        /// <summary>
-        /// Init, then the WinForms loop until the tiles come
-        /// </summary>
-        protected Dictionary<string, srvMetaData> Start()
-        {
-            Dictionary<string, srvMetaData> tiles = null;
-            service.Init(list => tiles = list.ToDictionary(tile => tile.subTypeID));
-            var watch = Stopwatch.StartNew();
-            while (tiles == null && watch.ElapsedMilliseconds < 10000)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.NotNull(tiles);
-            return tiles;
-        }
-
         [Fact]
         public void LoadGivesTheConfiguredTilesAsRecommended()
         {
@@ -153,12 +105,15 @@ namespace GenericServices.Tests
         [Fact]
         public void AppCardProceedHidesTheAppCardAndTheBuyControlIsTheServices()
         {
-            var appCard = new Form();
-            ((BasicServiceImpl)service).srvAppCard = appCard;
-            appCard.Show();
+            OnUiThread(() =>
+            {
+                var appCard = new Form();
+                ((BasicServiceImpl)service).srvAppCard = appCard;
+                appCard.Show();
 
-            Assert.True(service.AppCardProceed("PURCHASE_PAP_GS", "1", "<xml/>"));
-            Assert.False(appCard.Visible);
+                Assert.True(service.AppCardProceed("PURCHASE_PAP_GS", "1", "<xml/>"));
+                Assert.False(appCard.Visible);
+            });
             Assert.IsType<ServiceUserControl>(service.GetBuyUserControl("PURCHASE_PAP_GS"));
         }
     }
