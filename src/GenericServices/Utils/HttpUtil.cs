@@ -133,12 +133,16 @@ namespace GenericServices
                     svrStream.Close();
                 }
 
-                WebResponse svrResponse = svrRequest.GetResponse();
-                Stream responseStream = svrResponse.GetResponseStream();
-                if (responseStream != null)
+                using (WebResponse svrResponse = svrRequest.GetResponse())
                 {
-                    var reader = new StreamReader(responseStream);
-                    response = reader.ReadToEnd();
+                    Stream responseStream = svrResponse.GetResponseStream();
+                    if (responseStream != null)
+                    {
+                        using (var reader = new StreamReader(responseStream))
+                        {
+                            response = reader.ReadToEnd();
+                        }
+                    }
                 }
             }
             catch (IUSWrapperException ex)
