@@ -174,8 +174,8 @@ namespace GenericServices
                         continue;
                     }
 
-                    var appEligibilityCheckNode = itemNode.SelectSingleNode("AppEligibilityCheck").InnerText;
-                    bool itemHasAce = proxy.EvaluateAceExpression(appEligibilityCheckNode);
+                    var appEligibilityCheck = itemNode.SelectSingleNode("AppEligibilityCheck").InnerText;
+                    bool itemHasAce = proxy.EvaluateAceExpression(appEligibilityCheck);
                     if (!itemHasAce)
                     {
                         continue;
@@ -189,64 +189,64 @@ namespace GenericServices
                     var icon = itemNode.SelectSingleNode("Icon").InnerText;
                     var appPriority = itemNode.SelectSingleNode("AppPriority").InnerText;
 
-                    srvMetaData _serviceItemList = new srvMetaData();
-                    _serviceItemList.serviceID = SERVICEID;
-                    _serviceItemList.subTypeID = itemNode.Attributes["Name"].Value;
-                    GenericServiceAppItemActions needToPurchaseAction;
+                    srvMetaData serviceItem = new srvMetaData();
+                    serviceItem.serviceID = SERVICEID;
+                    serviceItem.subTypeID = itemNode.Attributes["Name"].Value;
+                    GenericServiceAppItemActions itemAction;
                     try
                     {
-                        _serviceItemList.priority = (APP_PRIORITY)Enum.Parse(typeof(APP_PRIORITY), appPriority, true);
+                        serviceItem.priority = (APP_PRIORITY)Enum.Parse(typeof(APP_PRIORITY), appPriority, true);
                     }
                     catch (Exception ex)
                     {
                         TraceMessage.Error("Error initializing priority for APP in Generic Service Module: " + ex.Message);
-                        _serviceItemList.priority = APP_PRIORITY.APP_UNKNOWN;
+                        serviceItem.priority = APP_PRIORITY.APP_UNKNOWN;
                     }
 
-                    _serviceItemList.isSubscribed = proxy.EvaluateAceExpression(appEnablementCheck);
+                    serviceItem.isSubscribed = proxy.EvaluateAceExpression(appEnablementCheck);
 
                     msgText = itemNode.SelectSingleNode("MessageText").InnerText;
                     msgDescripton = itemNode.SelectSingleNode("Description").InnerText;
 
-                    if (_serviceItemList.isSubscribed == false)
+                    if (serviceItem.isSubscribed == false)
                     {
-                        var enableXpath = itemNode.SelectSingleNode("MessageTextRecommended");
-                        if (enableXpath != null)
+                        var recommendedNode = itemNode.SelectSingleNode("MessageTextRecommended");
+                        if (recommendedNode != null)
                         {
                             msgText = itemNode.SelectSingleNode("MessageTextRecommended").InnerText;
                         }
 
-                        enableXpath = itemNode.SelectSingleNode("DescriptionRecommended");
+                        recommendedNode = itemNode.SelectSingleNode("DescriptionRecommended");
 
-                        if (enableXpath != null)
+                        if (recommendedNode != null)
                         {
                             msgDescripton = itemNode.SelectSingleNode("DescriptionRecommended").InnerText;
                         }
                     }
 
-                    _serviceItemList.isBtnDisabled = false;
-                    _serviceItemList.srvText4Image = msgText;
-                    _serviceItemList.srvTextunderImage = msgDescripton;
+                    serviceItem.isBtnDisabled = false;
+                    serviceItem.srvText4Image = msgText;
+                    serviceItem.srvTextunderImage = msgDescripton;
                     // If none are defined, fall back to defaults
                     if (string.IsNullOrEmpty(icon))
                     {
-                        _serviceItemList.srvIcon = IconPath(msgText, true);
+                        serviceItem.srvIcon = IconPath(msgText, true);
                     }
                     else
                     {
-                        _serviceItemList.srvIcon = icon;
+                        serviceItem.srvIcon = icon;
                     }
-                    _myAppList.Add(_serviceItemList);
-                    needToPurchaseAction = new GenericServiceAppItemActions();
-                    needToPurchaseAction.myAppAction = myAppAction;
-                    needToPurchaseAction.recommendedAppAction = recommendedAppAction;
-                    needToPurchaseAction.subscribed = _serviceItemList.isSubscribed;
+                    _myAppList.Add(serviceItem);
+                    itemAction = new GenericServiceAppItemActions();
+                    itemAction.myAppAction = myAppAction;
+                    itemAction.recommendedAppAction = recommendedAppAction;
+                    itemAction.subscribed = serviceItem.isSubscribed;
                     var hydratedMyAppUrlNode = itemNode.SelectSingleNode("MyAppHydratedUrl");
                     if (hydratedMyAppUrlNode != null)
                     {
-                        needToPurchaseAction.hydratedUrl = itemNode.SelectSingleNode("MyAppHydratedUrl").InnerText;
+                        itemAction.hydratedUrl = itemNode.SelectSingleNode("MyAppHydratedUrl").InnerText;
                     }
-                    itemActions[_serviceItemList.subTypeID] = needToPurchaseAction;
+                    itemActions[serviceItem.subTypeID] = itemAction;
                 }
 
                 srvmetadatalist.AddRange(_myAppList);
@@ -538,13 +538,13 @@ namespace GenericServices
             string myAppHydratedUrl = itemAction.hydratedUrl;
             try
             {
-                var configEngine = QBEnvironment.CreateQBEnvironment();
+                var qbEnvironment = QBEnvironment.CreateQBEnvironment();
 
-                if (configEngine != null)
+                if (qbEnvironment != null)
                 {
                     itemActionKey = itemAction.subscribed ? subTypeId : subTypeId + "_RECOMMENDEDAPP";
 
-                    cs_endpointUrl = configEngine.ReadBaseURLForKey(itemActionKey);
+                    cs_endpointUrl = qbEnvironment.ReadBaseURLForKey(itemActionKey);
                     if (!string.IsNullOrEmpty(cs_endpointUrl))
                     {
                         TraceMessage.Info("Retrieved preProd url from cloudservices_endpoint.xml : " + cs_endpointUrl + "for subTypeId :" + subTypeId);

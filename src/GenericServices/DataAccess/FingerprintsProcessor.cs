@@ -81,15 +81,15 @@ namespace GenericServices
                     }
                 }
 
-                string feedbackUrl = _svrHost + _resource;
+                string recommendationsUrl = _svrHost + _resource;
                 if (fmt == RESPONSE_FORMAT.RESPONSE_AS_XML)
-                    feedbackUrl += "?as=xml";
+                    recommendationsUrl += "?as=xml";
 
                 // POST is the verb supported by fps and ics svrs!
                 if (queryParams.EndsWith("&"))
                     queryParams = queryParams.TrimEnd(new char[]{'&'});
 
-                response = HttpUtil.DoHttpSend(feedbackUrl, queryParams, FP_REQUEST_TIMEOUT, HttpUtil.HttpSendMethod.POST, true );
+                response = HttpUtil.DoHttpSend(recommendationsUrl, queryParams, FP_REQUEST_TIMEOUT, HttpUtil.HttpSendMethod.POST, true );
             }
             catch ( Exception ex )
             {
