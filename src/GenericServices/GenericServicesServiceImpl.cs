@@ -168,8 +168,7 @@ namespace GenericServices
 
                 foreach (XmlNode itemNode in configXml.SelectNodes("ItemConfiguration/ItemList/Message"))
                 {
-                    GenericServiceAppItemActions applicableEligibilityQuery;
-                    if (itemActions.TryGetValue(itemNode.Attributes["Name"].Value, out applicableEligibilityQuery))
+                    if (itemActions.ContainsKey(itemNode.Attributes["Name"].Value))
                     {
                         continue;
                     }
@@ -580,10 +579,9 @@ namespace GenericServices
         public override bool AppCardProceed(string subtypeid, string itemRefNum, string xmldata)
         {
             TrackHomeBaseGenSvcsUsage("Generic Service App - AppCard proceed stage for " + subtypeid);
-            bool retVal = true;
             if (null != srvAppCard)
                 srvAppCard.Hide();
-            return retVal;
+            return true;
         }
 
         public override System.Windows.Controls.UserControl GetBuyUserControl(string subtypeid)
